@@ -506,6 +506,7 @@ namespace MELMELIN.Enabler.DataModules
                     ConvertToDecimal(r[DailyTankReportElements.Elements.Gain_Tolerance]),
                     ConvertToDecimal(r[DailyTankReportElements.Elements.Loss_Tolerance]));
 
+                r[DailyTankReportElements.Elements.Group_PumpUse] = sum_Group_PumpUse[index];
                 r[DailyTankReportElements.Elements.Group_Variance_Volume] = sum_Group_Variance[index];
                 if (sum_Group_BookStock[index] > 0)
                 {
