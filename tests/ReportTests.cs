@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Microsoft.Data.Sqlite;
@@ -54,8 +55,7 @@ INSERT INTO Tank_Variance_Reason VALUES (1, 'Dip error'), (2, 'Theft');";
             DataSet report = new DailyTankReport(ref data).CreateDataSetReport(10);
 
             Assert.Equal(new[] { "DailyTotals", "FiveDayTotals", "ThirtyDayTotals", "Period_Close", "Tank_Delivery", "Tank_Variance_Reason" },
-                new[] { report.Tables[0].TableName, report.Tables[1].TableName, report.Tables[2].TableName,
-                    report.Tables[3].TableName, report.Tables[4].TableName, report.Tables[5].TableName });
+                report.Tables.Cast<DataTable>().Select(t => t.TableName));
 
             DataTable daily = report.Tables["DailyTotals"];
             DataRow tank1 = Tank(daily, 1);
@@ -156,9 +156,9 @@ INSERT INTO Tank_Variance_Reason VALUES (1, 'Dip error'), (2, 'Theft');";
             string html = report.CreateReport(10).ToString();
 
             Assert.Contains("<h1>Daily Tank Reconciliation Report</h1>", html);
-            Assert.Contains("<td>1</td>", html);
-            Assert.Contains("<td>3</td>", html);
-            Assert.Contains("<td>1-2</td>", html);
+            Assert.Contains("<tr><td>1</td><td>1-2</td>", html);
+            Assert.Contains("<tr><td>2</td><td>1-2</td>", html);
+            Assert.Contains("<tr><td>3</td><td></td><td>Diesel</td>", html);
             Assert.Contains("-50.000", html);
             Assert.Contains("<td>1001</td>", html);
             Assert.Contains("<td>Dip error</td>", html);

@@ -4,7 +4,7 @@ using MELMELIN.Enabler.DataEntity;
 
 namespace MELMELIN.Enabler.WebData {
 	/// <summary>
-	/// Dados do Enabler: the typed data set filled from the Enabler database, a SQLite file
+	/// Enabler Data: the typed data set filled from the Enabler database, a SQLite file
 	/// </summary>
 	public class EnablerData : enablerdbDataSet {
 
