@@ -178,11 +178,17 @@ namespace MELMELIN.Enabler.DataEntity {
 
 		#region Rows
 
+		/// <summary>
+		/// A tank's figures in a period
+		/// </summary>
 		public class DailyTankReportRow : DataRow {
 			internal DailyTankReportRow(DataRowBuilder rb) : base(rb) {
 			}
 		}
 
+		/// <summary>
+		/// A period
+		/// </summary>
 		public class PeriodsRow : DataRow {
 			internal PeriodsRow(DataRowBuilder rb) : base(rb) {
 			}
@@ -200,6 +206,9 @@ namespace MELMELIN.Enabler.DataEntity {
 			}
 		}
 
+		/// <summary>
+		/// A pump
+		/// </summary>
 		public class PumpsRow : DataRow {
 			internal PumpsRow(DataRowBuilder rb) : base(rb) {
 			}
@@ -209,11 +218,17 @@ namespace MELMELIN.Enabler.DataEntity {
 			}
 		}
 
+		/// <summary>
+		/// A delivery into a tank
+		/// </summary>
 		public class Tank_DeliveryRow : DataRow {
 			internal Tank_DeliveryRow(DataRowBuilder rb) : base(rb) {
 			}
 		}
 
+		/// <summary>
+		/// A variance reason
+		/// </summary>
 		public class Tank_Variance_ReasonRow : DataRow {
 			internal Tank_Variance_ReasonRow(DataRowBuilder rb) : base(rb) {
 			}
