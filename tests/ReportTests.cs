@@ -28,7 +28,7 @@ INSERT INTO Tank_History VALUES (10, 1, 10000, 10950, 0, 0, 4000), (10, 2, 8000,
 INSERT INTO Tank_Delivery VALUES (1, 10, 1, 1001, 3000), (2, 10, 1, 1002, 2000), (3, 9, 1, 901, 1000);
 INSERT INTO Tank_Variance_Reason VALUES (1, 'Dip error'), (2, 'Theft');";
 
-        static EnablerData CreateSite([CallerMemberName] string test = null)
+        static EnablerData CreateSite(string changes = "", [CallerMemberName] string test = null)
         {
             string database = Path.Combine(AppContext.BaseDirectory, test + ".sqlite");
             File.Delete(database);
@@ -37,7 +37,7 @@ INSERT INTO Tank_Variance_Reason VALUES (1, 'Dip error'), (2, 'Theft');";
             {
                 connection.Open();
                 SqliteCommand command = connection.CreateCommand();
-                command.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "enablerdb.sql")) + Site;
+                command.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "enablerdb.sql")) + Site + changes;
                 command.ExecuteNonQuery();
             }
             return new EnablerData(connectionString);
@@ -102,7 +102,7 @@ INSERT INTO Tank_Variance_Reason VALUES (1, 'Dip error'), (2, 'Theft');";
             DailyTankReport report = new DailyTankReport(ref data);
             DataTable daily = report.GetGroupedTankDataTable(10);
 
-            // Volume tolerances apply while they are below the percentage of pump use
+            // Volume tolerances apply while they are above the percentage of pump use
             Assert.Equal(-1, Tank(daily, 1)["Variance_Status"]);
             Assert.Equal(1, Tank(daily, 2)["Variance_Status"]);
             Assert.Equal(0, Tank(daily, 3)["Variance_Status"]);
@@ -113,6 +113,12 @@ INSERT INTO Tank_Variance_Reason VALUES (1, 'Dip error'), (2, 'Theft');";
             DataTable five = report.GetGroupedFiveDayVarianceTankDataTable(10, out first, out last);
             Assert.Equal(-1, Tank(five, 1)["Variance_Status"]);
             Assert.Equal(0, Tank(five, 1)["Group_Variance_Status"]);
+
+            // Smaller volume tolerances make the percentage ones apply: +20 of 5000 and -50 of 11000 are over 0.1% and 0.4%
+            data = CreateSite("UPDATE Tanks SET Gain_Tolerance_Vol = 2, Loss_Tolerance_Vol = 10 WHERE Tank_ID IN (1, 2);", "PercentageTolerance");
+            daily = new DailyTankReport(ref data).GetGroupedTankDataTable(10);
+            Assert.Equal(-1, Tank(daily, 1)["Variance_Status"]);
+            Assert.Equal(1, Tank(daily, 2)["Variance_Status"]);
         }
 
         [Fact]

@@ -149,7 +149,7 @@ namespace MELMELIN.Enabler.DataModules
             }
             else
             {
-                if (tankVariancePercentage > gradeGainVolumeP)
+                if (tankVariancePercentage > gradeGainVolumeP / (decimal)100)
                 {
                     varianceStatus = 1;
                 }
@@ -167,7 +167,7 @@ namespace MELMELIN.Enabler.DataModules
                 }
                 else
                 {
-                    if (Math.Abs(tankVariancePercentage) > gradeLossVolumeP)
+                    if (Math.Abs(tankVariancePercentage) > gradeLossVolumeP / (decimal)100)
                     {
                         varianceStatus = -1;
                     }
