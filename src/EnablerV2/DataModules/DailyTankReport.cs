@@ -128,8 +128,8 @@ namespace MELMELIN.Enabler.DataModules
             int varianceStatus = 0;  // 1 = gain, -1 = loss
 
             // Get the gain and lost percentage tank values
-            decimal gainPercentageTankVolume = pumpUse * (gradeGainVolumeP / (decimal)100);
-            decimal lossPercentageTankVolume = pumpUse * (gradeLossVolumeP / (decimal)100);
+            decimal gainPercentageTankVolume = pumpUse * (gradeGainVolumeP / 100);
+            decimal lossPercentageTankVolume = pumpUse * (gradeLossVolumeP / 100);
 
             // Compare to either the volume tolerance (whichever is less) to 
             // determine which to use for calculations
@@ -149,7 +149,7 @@ namespace MELMELIN.Enabler.DataModules
             }
             else
             {
-                if (tankVariancePercentage > gradeGainVolumeP / (decimal)100)
+                if (tankVariancePercentage > gradeGainVolumeP / 100)
                 {
                     varianceStatus = 1;
                 }
@@ -167,7 +167,7 @@ namespace MELMELIN.Enabler.DataModules
                 }
                 else
                 {
-                    if (Math.Abs(tankVariancePercentage) > gradeLossVolumeP / (decimal)100)
+                    if (Math.Abs(tankVariancePercentage) > gradeLossVolumeP / 100)
                     {
                         varianceStatus = -1;
                     }

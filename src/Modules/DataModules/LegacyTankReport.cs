@@ -42,7 +42,7 @@ namespace MELMELIN.Enabler.DataModules
 			startInfo.FileName = LEGACY_REPORT_FILE;
 			startInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-			DataEntity.enablerdbDataSet.PeriodsRow period = ((DataEntity.enablerdbDataSet)EnablerDS).Periods.FindByPeriod_ID(periodID);
+			DataEntity.enablerdbDataSet.PeriodsRow period = EnablerDS.Periods.FindByPeriod_ID(periodID);
 			if (period == null)
 			{
 				return html;
