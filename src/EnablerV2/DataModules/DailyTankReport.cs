@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.Xml;
 using System.Globalization;
-using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.Text;
 
@@ -181,11 +180,8 @@ namespace MELMELIN.Enabler.DataModules
         public DataTable GetGroupedTankDataTable(int periodID)
         {
             // Get a copy since we don't want to clobber our cached data set
-            enablerdbDataSet.DailyTankReportDataTable DTRDataTable = new enablerdbDataSet.DailyTankReportDataTable();
-            DataTable dt = new DataTable();
-            
-            DTRDataTable = EnablerDS.GetDailyTankReportDataTable(periodID);
-            dt = DTRDataTable.CopyToDataTable<enablerdbDataSet.DailyTankReportRow>();
+            enablerdbDataSet.DailyTankReportDataTable DTRDataTable = EnablerDS.GetDailyTankReportDataTable(periodID);
+            DataTable dt = DTRDataTable.CopyToDataTable<enablerdbDataSet.DailyTankReportRow>();
 
             // Add new columns for infamous MELMELINPrint compatibility
             dt.Columns.Add(DailyTankReportElements.Elements.Open_Date_Locale, typeof(string));
@@ -318,7 +314,7 @@ namespace MELMELIN.Enabler.DataModules
                         {
                             // Indication for MELMELINPrint to not print these numbers in the conditional
                             // bottom of current column
-                            tr[DailyTankReportElements.Elements.Group_Members] = 0 - 1;
+                            tr[DailyTankReportElements.Elements.Group_Members] = -1;
                         }
 
                         if (groupStr.Length > 0)
@@ -796,7 +792,6 @@ namespace MELMELIN.Enabler.DataModules
             // the XSLT file that also be included in MELMELINPrint so html
             // can be displayed
             StringBuilder resultXML = new StringBuilder();
-            XPathDocument doc = new XPathDocument(filename);
             XslCompiledTransform transform = new XslCompiledTransform();
 
 

@@ -37,7 +37,6 @@ namespace MELMELIN.Enabler.DataModules
 
 			ProcessStartInfo startInfo = new ProcessStartInfo();
 			startInfo.CreateNoWindow = false;
-			startInfo.CreateNoWindow = false;
 			startInfo.UseShellExecute = false;
 			startInfo.FileName = LEGACY_REPORT_FILE;
 			startInfo.WindowStyle = ProcessWindowStyle.Hidden;
