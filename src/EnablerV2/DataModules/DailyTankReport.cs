@@ -562,7 +562,7 @@ namespace MELMELIN.Enabler.DataModules
             periodTable.Columns.Add(DailyTankReportElements.Elements.Period1DayLastClose);
             periodTable.Columns.Add(DailyTankReportElements.Elements.Period2DayFirstClose);
             periodTable.Columns.Add(DailyTankReportElements.Elements.Period2DayLastClose);
-            periodTable.TableName = "Period_Close";
+            periodTable.TableName = DailyTankReportElements.PeriodCloseDataName;
 
             DataRow tempRow = periodTable.NewRow();
             tempRow[DailyTankReportElements.Elements.Period1DayFirstClose] = period1StartDT;
@@ -609,7 +609,7 @@ namespace MELMELIN.Enabler.DataModules
 
             // Add the created row
             dt.Rows.Add(dr);
-            dt.TableName = "StaticText";
+            dt.TableName = DailyTankReportElements.StaticTextDataName;
             return dt;
         }
 
