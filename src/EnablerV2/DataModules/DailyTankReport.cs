@@ -627,7 +627,7 @@ namespace MELMELIN.Enabler.DataModules
             System.Globalization.NumberFormatInfo nfi = (System.Globalization.NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone();
 
             int iGroup = nfi.NumberGroupSizes[0];
-            string gValidationForNumber;
+            string formatString;
             string numberGroupSeparator = nfi.NumberGroupSeparator;
             string decimalSeparator = nfi.NumberDecimalSeparator;
             string percentSymbol = nfi.PercentSymbol;
@@ -710,41 +710,41 @@ namespace MELMELIN.Enabler.DataModules
             stringReps.Add(DailyTankReportElements.TextElements.Decimal_Separator, decimalSeparator);
             stringReps.Add(DailyTankReportElements.TextElements.Percent_Symbol, percentSymbol);
 
-            gValidationForNumber = "";
+            formatString = "";
             for (int i = 1; i <= maxDecimalPlace; i++)
             {
-                gValidationForNumber = gValidationForNumber + "0";
+                formatString = formatString + "0";
             }
             if (maxDecimalPlace > 0)
-                gValidationForNumber = decimalSeparator + gValidationForNumber;
+                formatString = decimalSeparator + formatString;
 
             for (int j = 1; j < 12; j++)
             {
                 if (j == 1)
                 {
-                    gValidationForNumber = "0" + gValidationForNumber;
+                    formatString = "0" + formatString;
                 }
                 else
                 {
-                    gValidationForNumber = "#" + gValidationForNumber;
+                    formatString = "#" + formatString;
                 }
                 if ((j % iGroup) == 0)
-                    gValidationForNumber = numberGroupSeparator + gValidationForNumber;
+                    formatString = numberGroupSeparator + formatString;
             }
 
-            stringReps.Add(DailyTankReportElements.TextElements.Volume_Format_String, gValidationForNumber);
+            stringReps.Add(DailyTankReportElements.TextElements.Volume_Format_String, formatString);
 
             // Percent symbol info
-            gValidationForNumber = "0";
+            formatString = "0";
             if (varPerDecPlaces > 0)
-                gValidationForNumber += decimalSeparator;
+                formatString += decimalSeparator;
             for (int j = 1; j <= varPerDecPlaces; j++)
             {
-                gValidationForNumber += "0";
+                formatString += "0";
             }
-            gValidationForNumber += percentSymbol;
+            formatString += percentSymbol;
 
-            stringReps.Add(DailyTankReportElements.TextElements.Percent_Format_String, gValidationForNumber);
+            stringReps.Add(DailyTankReportElements.TextElements.Percent_Format_String, formatString);
 
             // Create a DataTable
             dtStrings = CreateDataTableStringsFromDictionary(stringReps);
